@@ -1,3 +1,7 @@
+using System.Reflection;
+
+[assembly: AssemblyVersion(Agilent.BasebandStudio.N5103.AppVersion.Version)]
+
 namespace Agilent.BasebandStudio.N5103
 {
     internal class AppVersion
