@@ -170,7 +170,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement.Tests
         {
             int testThread = Thread.CurrentThread.ManagedThreadId;
             ArrayList results = ArrayList.Synchronized(new ArrayList());
-            CountdownEvent done = new CountdownEvent(2);
+            CountdownEvent done = new CountdownEvent(3);
             TMCompletedHandler subscriber = delegate(object sender, TMCompletedEventArgs e)
             {
                 if (Thread.CurrentThread.ManagedThreadId != testThread)
@@ -180,6 +180,11 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement.Tests
                 done.Signal();
             };
             _tm.OnTMCompleted += subscriber;
+            _tm.OnTMCompleted += delegate(object sender, TMCompletedEventArgs e)
+            {
+                done.Signal();
+                throw new InvalidOperationException();
+            };
             _tm.OnTMCompleted += subscriber;
             _tm.StartTriggerDelay = 1000;
             _tm.StopTriggerDelay = 2500;
@@ -189,6 +194,8 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement.Tests
 
             Assert.True(done.Wait(10000));
             Assert.Equal(new object[] { 1500.0, 1500.0 }, results.ToArray());
+            // A failing subscriber must not bring the process down once its call is ended.
+            Thread.Sleep(500);
         }
 
         [Fact]
@@ -259,15 +266,20 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement.Tests
             Assert.Throws<ApplicationException>(delegate { _tm.StopTriggerDelay = 6; });
             Assert.Throws<ApplicationException>(delegate { _tm.StopTriggerPolarity = PolarityType.PositiveVoltage; });
 
-            _tm.OperatingState = true;
-            Assert.True(_hg.TriggerMode);
-            _tm.Start();
-            Assert.Throws<ApplicationException>(delegate { _tm.OperatingState = false; });
-            Assert.True(_tm.OperatingState);
+            Assert.Throws<ApplicationException>(delegate { _tm.OperatingState = true; });
+            Assert.False(_hg.TriggerMode);
 
             _tm.OnCAndMReceiveActiveChanged(this, new CAndMReceiveActiveChangedEventArgs(false));
             _tm.StartTriggerDelay = 6;
             Assert.Equal(6u, _hg.StartTriggerDelay);
+
+            // A run armed before C&M receive began still completes during it.
+            _tm.OperatingState = true;
+            _tm.Start();
+            _tm.OnCAndMReceiveActiveChanged(this, new CAndMReceiveActiveChangedEventArgs(true));
+            _tm.Start();
+            Assert.False(_tm.OperatingState);
+            Assert.Equal("Timing measurement completed", ((Message)_messages.Messages[1]).Text);
         }
 
         [Fact]

@@ -94,7 +94,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
         public void OnCAndMReceiveActiveChanged(object sender,
                                                 CAndMReceiveActiveChangedEventArgs ea)
         {
-             // Setting changes and toggling the measurement are blocked while this flag is set.
+             // Setting changes and turning the measurement on are blocked while this flag is set.
              _isCMCapturing = ea.IsActive();
         }
 
@@ -256,10 +256,16 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
 
         private void TMResultsReturned(IAsyncResult iar)
         {
-            // EndInvoke is required to finish each BeginInvoke call, and it rethrows any exception
-            // raised by the handler on this callback thread.
+            // EndInvoke is required to finish each BeginInvoke call. It rethrows any exception
+            // raised by the handler, which is dropped here so that it cannot end the process.
             TMCompletedHandler d = (TMCompletedHandler)iar.AsyncState;
-            d.EndInvoke(iar);
+            try
+            {
+                d.EndInvoke(iar);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public void Stop()
@@ -295,9 +301,9 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
             {
                 if (_m.OperatingState != value)
                 {
-                    // A change is refused only while playing. When idle the state can still be
-                    // edited and is applied on the next Start.
-                    if (_isCMCapturing && _isPlaying)
+                    // Only turning the measurement on is refused, playing or idle, so that Start
+                    // cannot arm it during C&M receive; turning it off is always allowed.
+                    if (_isCMCapturing && value)
                     {
                         throw new ApplicationException("Cannot start timing measurement while C&M receive is in progress");
                     }
