@@ -109,10 +109,10 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
 
                 string category = "5. Timing Measurement";
 
-                Status tmp = new Status(category, "Measured Time", 
+                Status measuredTimeStatus = new Status(category, "Measured Time", 
                                          "The time measured from start trigger to stop trigger.",
                                          "0 ns");
-                _measuredTimeStatusID = tmp.getID();
+                _measuredTimeStatusID = measuredTimeStatus.getID();
 
                 // The uncertainty status is created using the current link, rate and trigger
                 // sources. That means the tables and the hardware controller must already be
@@ -125,7 +125,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
                                   _numericControl.Text);
                 _measurementUncertaintyStatusID = uncertaintyStatus.getID();
 
-                StatusMonitorModel.AddStatus(tmp);
+                StatusMonitorModel.AddStatus(measuredTimeStatus);
                 StatusMonitorModel.AddStatus(uncertaintyStatus);
             }
         }
@@ -234,12 +234,12 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
                         MessageMonitorModel.PostMessage(new Message(this,"Timing measurement completed",DateTime.Now,MessageType.Info));
 
                         // update measurement
-                        double milliseconds = tR * _nsecUnitMultiplier;
-                        // The value is in nanoseconds despite the variable name: a result of
+                        double nanoseconds = tR * _nsecUnitMultiplier;
+                        // The value is in nanoseconds: a result of
                         // 1.5e-6 s times 1e9 gives 1500, shown as "1500 ns". The cast to UInt32
                         // assumes a non-negative result below about 4.29 s; outside that range the
                         // conversion does not give a meaningful count.
-                        double roundedValue = Math.Round(milliseconds);
+                        double roundedValue = Math.Round(nanoseconds);
                         String str = Convert.ToString((UInt32)roundedValue) + " ns";
                         StatusMonitorModel.UpdateStatus(_measuredTimeStatusID, str);
 
