@@ -117,8 +117,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
                 // The uncertainty status is created using the current link, rate and trigger
                 // sources. That means the tables and the hardware controller must already be
                 // usable before this model is assigned.
-                double uncertainty = GetMeasurementUncertainty();
-                _numericControl.Value = (decimal)uncertainty;
+                _numericControl.Value = (decimal)GetMeasurementUncertainty();
 
                 Status uncertaintyStatus = new Status(category, "Time Measurement Uncertainty", 
                                   "The uncertainty on the measurement is based on clock resolution and selected trigger uncertainty.",
@@ -154,8 +153,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
             HWStopTriggerPolarity();
             
             // update status pane
-            double uncertainty = GetMeasurementUncertainty();
-            _numericControl.Value = (decimal)uncertainty;
+            _numericControl.Value = (decimal)GetMeasurementUncertainty();
             StatusMonitorModel.UpdateStatus(_measurementUncertaintyStatusID, _numericControl.Text);
         }
 
@@ -208,8 +206,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
                 else if (_isMeasuring)
                 {
                     // if measuring, check to see if it's complete
-                    bool complete = _hgController.IsTimingMeasurementCompleted();
-                    if (complete)
+                    if (_hgController.IsTimingMeasurementCompleted())
                     {
                         double tR = _hgController.GetTimingMeasurementResult();
                         MeasuredTime = tR;
@@ -341,8 +338,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
                     HWStartTriggerSource();
 
                     // re-compute uncertainity
-                    double uncertainty = GetMeasurementUncertainty();
-                    _numericControl.Value = (decimal)uncertainty;
+                    _numericControl.Value = (decimal)GetMeasurementUncertainty();
                     StatusMonitorModel.UpdateStatus(_measurementUncertaintyStatusID, _numericControl.Text);
                 }
             }
@@ -420,8 +416,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
                     HWStopTriggerSource();
 
                     // re-compute uncertainity
-                    double uncertainty = GetMeasurementUncertainty();
-                    _numericControl.Value = (decimal)uncertainty;
+                    _numericControl.Value = (decimal)GetMeasurementUncertainty();
                     StatusMonitorModel.UpdateStatus(_measurementUncertaintyStatusID, _numericControl.Text);
                 }
             }
@@ -494,16 +489,14 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
             uint actualLink = (uint)_hgController.LinkSfp;
             uint actualRate = (uint)_hgController.LinkRate;
 
-            double triggerUncertainty = _triggerDelayTable[actualLink][actualRate][(int)which][1];
-            return triggerUncertainty;
+            return _triggerDelayTable[actualLink][actualRate][(int)which][1];
         }
 
         public double GetTriggerDelay(TriggerDelayPair which)
         {
             uint actualLink = (uint)_hgController.LinkSfp;
             uint actualRate = (uint)_hgController.LinkRate;
-            double triggerDelay = _triggerDelayTable[actualLink][actualRate][(int)which][0];
-            return triggerDelay;
+            return _triggerDelayTable[actualLink][actualRate][(int)which][0];
         }
 
         /// <summary>
@@ -519,8 +512,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement
             uint actualStartSource = (uint)StartTriggerSource;
             uint actualStopSource = (uint)StopTriggerSource;
 
-            double measurementUncertainty = _triggerCorrectionLookup[actualLink][(int)actualRate][(int)actualStartSource][(int)actualStopSource][1];
-            return measurementUncertainty;
+            return _triggerCorrectionLookup[actualLink][actualRate][actualStartSource][actualStopSource][1];
         }
         #endregion utility operations 
     }
