@@ -86,7 +86,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement.Tests
             return null;
         }
 
-        #region jobs
+        #region operations
         [Fact]
         public void TriggerSettingsReachModelAndDriver()
         {
@@ -232,7 +232,7 @@ namespace Agilent.BasebandStudio.N5103.TimingMeasurement.Tests
         {
             Assert.Equal("1.3.6.0", typeof(TMController).Assembly.GetName().Version.ToString());
         }
-        #endregion jobs
+        #endregion operations
 
         #region rules
         [Fact]
